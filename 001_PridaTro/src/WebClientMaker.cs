@@ -1,0 +1,34 @@
+using System;
+using System.Net;
+
+namespace PridaTro
+{
+	//POST请求封装
+	public class WebClientMaker
+	{
+		public void StartWithPost(string  requestUri, Action<UploadStringCompletedEventArgs> onCompleted, string postStr)
+		{
+			Uri uri = new Uri(requestUri);
+			var webClient = new WebClient();
+
+			webClient.UploadStringCompleted += (sender, e) =>
+			{
+				//调用成功时（没有抛出异常），回调指定的处理方法
+                try
+                {
+                    if (e.Error == null)
+                    {
+                        onCompleted(e);
+                    }
+                }
+                catch (Exception ex)
+                {
+                }
+            };
+
+			//POST方式上传数据，只调用一次，否则会上传失败
+			webClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+			webClient.UploadStringAsync(uri, "POST", postStr);
+		}
+	}
+}
