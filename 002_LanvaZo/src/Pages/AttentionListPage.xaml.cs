@@ -5,6 +5,7 @@ using System.Windows.Input;
 using LazyListBox;
 using LanvaZo.BLL;
 using LanvaZo.Model;
+using LanvaZo.ViewModel;
 using Microsoft.Phone.Controls;
 
 namespace LanvaZo.Pages
@@ -14,6 +15,10 @@ namespace LanvaZo.Pages
         public AttentionListPage()
         {
             InitializeComponent();
+            if (ViewModelLocator.MainStatic.TabAttention != null)
+            {
+                HotNewsListBox.ItemsSource = ViewModelLocator.MainStatic.TabAttention.NewsItems;
+            }
         }
 
         private void HotNewsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

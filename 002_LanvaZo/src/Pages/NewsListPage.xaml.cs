@@ -7,6 +7,7 @@ using LanvaZo.Framework;
 using LanvaZo.Model;
 using Microsoft.Phone.Controls;
 using LanvaZo.Framework.Helpers;
+using LanvaZo.ViewModel;
 
 namespace LanvaZo.Pages
 {
@@ -15,6 +16,10 @@ namespace LanvaZo.Pages
         public NewsListPage()
         {
             InitializeComponent();
+            if (ViewModelLocator.MainStatic.TabHotNews != null)
+            {
+                HotNewsListBox.ItemsSource = ViewModelLocator.MainStatic.TabHotNews.NewsItems;
+            }
                     }
 
         //列表点击

@@ -1,0 +1,7 @@
+namespace LanvaZo.Framework
+{
+    public interface INetworkStatusProvider
+    {
+        bool IsConnected { get; }
+    }
+}
