@@ -182,10 +182,10 @@ namespace PhoneHost
                 var value = item.GetType().GetProperty(name)?.GetValue(item);
                 if (value == null) continue;
                 if (!selected) return value.ToString();
-                // the selected item shows its other plain values too, such as what a tap switches
-                return string.Join(" | ", item.GetType().GetProperties()
-                    .Where(p => p.PropertyType == typeof(string) || p.PropertyType == typeof(int))
-                    .Select(p => p.Name + "=" + p.GetValue(item)));
+                // the selected item shows its numbers too, such as the switches a tap turns
+                return value + string.Concat(item.GetType().GetProperties()
+                    .Where(p => p.PropertyType == typeof(int))
+                    .Select(p => " | " + p.Name + "=" + p.GetValue(item)));
             }
             return item.ToString();
         }

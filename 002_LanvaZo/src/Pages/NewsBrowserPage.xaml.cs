@@ -24,6 +24,7 @@ namespace LanvaZo.Pages
         protected override void OnNavigatedFrom(NavigationEventArgs e)
         {
             State["LastUrl"] = _lastUrl;
+            State["LastHttpUrl"] = _lastHttpUrl;
             base.OnNavigatedFrom(e);
         }
 
@@ -33,6 +34,10 @@ namespace LanvaZo.Pages
             if (State.TryGetValue("LastUrl", out url))
             {
                 _lastUrl = url as Uri;
+            }
+            if (State.TryGetValue("LastHttpUrl", out url))
+            {
+                _lastHttpUrl = url as Uri;
             }
 
             base.OnNavigatedTo(e);
