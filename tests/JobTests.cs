@@ -85,9 +85,11 @@ namespace LanvaZo.Tests
                 File.WriteAllText(Phone.DataFile, original.Replace("<msgs>",
                     "<msgs><item tid=\"130\" title=\"新的头条\" url=\"http://m.newsportal.example/news/9001.html\" img=\"\" tc=\"\" date=\"201512141200\" top=\"0\"><![CDATA[<p>new</p>]]></item>"));
                 var opened = new Opened { Url = "http://m.newsportal.example/news/1003.html", Time = DateTime.Now.AddMinutes(-1) };
+                var later = new Opened { Url = "http://m.newsportal.example/news/1004.html", Time = DateTime.Now.AddMinutes(5) };
                 Phone.Ui(() =>
                 {
                     DataService.GetInstance().RootModel.OpenedNews.Add(opened);
+                    DataService.GetInstance().RootModel.OpenedNews.Add(later);
                     ConfigService.GetInstance().Config.NextSpan = "0";
                     HeartBeat.StartService();
                 });
@@ -96,7 +98,7 @@ namespace LanvaZo.Tests
                 Assert.Equal("新的头条", attention[2].Title);
                 Assert.Equal(2, attention.Take(2).Count(n => n.Top == 1));
                 Assert.Contains("opened http://m.newsportal.example/news/1003.html", Phone.Output);
-                Assert.DoesNotContain(opened, DataService.GetInstance().RootModel.OpenedNews);
+                Assert.Equal(new[] { later }, DataService.GetInstance().RootModel.OpenedNews);
                 Assert.Contains("[tile] melnoren | back: 重点新闻 | 年末购物季 全场优惠", Phone.Output);
                 Assert.Equal("5", ConfigService.GetInstance().Config.NextSpan);
             }
@@ -276,6 +278,8 @@ namespace LanvaZo.Tests
                 Phone.Start(false);
                 Phone.WaitFor(() => Phone.Output.Contains("[message box] 抱歉！ 无法获取最新信息，请检查您的网络连接"), "login failure message");
                 Phone.WaitFor(() => Phone.Output.Contains("[message box] 抱歉！ 无法获取图集信息，请检查您的网络连接"), "pictures failure message");
+                Phone.Ui(() => Weather.StartRequest("101020100"));
+                Phone.WaitFor(() => Phone.Output.Contains("[message box] 抱歉！ 无法获取天气信息，请检查您的网络连接"), "weather failure message");
                 Phone.Tap("WeatherPanel");
                 Assert.IsType<WeatherPage>(Phone.Page<WeatherPage>());
             }

@@ -114,6 +114,7 @@ namespace LanvaZo.Tests
             typeof(IsolatedStorageSettings).GetField("applicationSettings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(DataService).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             typeof(ConfigService).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            DataService.GetInstance();
             ViewModelLocator.ClearMain();
             HeartBeat.UpdateNewsItems = null;
             App.IsNewsPage = false;
