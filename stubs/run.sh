@@ -4,8 +4,9 @@
 # on; commands are read from stdin), and stops the server when the host ends.
 set -euo pipefail
 top=$(cd "$(dirname "$0")/.." && pwd)
-dotnet build "$top/stubs/PhoneHost/PhoneHost.csproj" -v q -nologo -clp:ErrorsOnly >&2
-dotnet build "$top/stubs/NewsServer/NewsServer.csproj" -v q -nologo -clp:ErrorsOnly >&2
+for project in PhoneHost NewsServer; do
+  out=$(dotnet build "$top/stubs/$project/$project.csproj" -v q -nologo) || { echo "$out" >&2; exit 1; }
+done
 port=$(python3 -c 'import socket; s=socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
 dotnet "$top/stubs/NewsServer/bin/Debug/net10.0/NewsServer.dll" "$port" &
 server=$!
