@@ -36,7 +36,7 @@ namespace System.Windows
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {
             var stream = OpenResource(uriResource.OriginalString);
-            return stream == null ? null : new StreamResourceInfo(stream, null);
+            return stream == null ? null : new StreamResourceInfo(stream);
         }
 
         public static void LoadComponent(object component, Uri resourceLocator)
@@ -90,7 +90,6 @@ namespace System.Windows
 
     public enum MessageBoxResult
     {
-        None,
         OK,
         Cancel
     }
@@ -109,14 +108,11 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(IO.Stream stream, string contentType)
+        public StreamResourceInfo(IO.Stream stream)
         {
             Stream = stream;
-            ContentType = contentType;
         }
 
         public IO.Stream Stream { get; }
-
-        public string ContentType { get; }
     }
 }

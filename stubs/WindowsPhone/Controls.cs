@@ -21,12 +21,6 @@ namespace System.Windows
 
     public struct Point
     {
-        public Point(double x, double y)
-        {
-            X = x;
-            Y = y;
-        }
-
         public double X { get; set; }
 
         public double Y { get; set; }
@@ -66,13 +60,9 @@ namespace System.Windows
 
         public string Name { get; set; }
 
-        public double Width { get; set; }
-
         public double Height { get; set; }
 
         public FrameworkElement Parent { get; private set; }
-
-        public ResourceDictionary Resources { get; } = new ResourceDictionary();
 
         /// <summary>Inherited: the parent's when none is set here.</summary>
         public object DataContext

@@ -45,10 +45,8 @@ namespace Microsoft.Phone.Net.NetworkInformation
 {
     public enum NetworkInterfaceType
     {
-        None,
         Ethernet,
-        Wireless80211,
-        MobileBroadbandGsm
+        Wireless80211
     }
 
     public static class NetworkInterface
@@ -84,21 +82,18 @@ namespace System.Device.Location
 
     public class GeoPosition<T>
     {
-        public GeoPosition(DateTimeOffset timestamp, T location)
+        public GeoPosition(T location)
         {
-            Timestamp = timestamp;
             Location = location;
         }
-
-        public DateTimeOffset Timestamp { get; }
 
         public T Location { get; }
     }
 
-    public class GeoCoordinateWatcher : IDisposable
+    public class GeoCoordinateWatcher
     {
         public GeoPosition<GeoCoordinate> Position { get; private set; } =
-            new GeoPosition<GeoCoordinate>(DateTimeOffset.MinValue, GeoCoordinate.Unknown);
+            new GeoPosition<GeoCoordinate>(GeoCoordinate.Unknown);
 
         public bool TryStart(bool suppressPermissionPrompt, TimeSpan timeout)
         {
@@ -108,15 +103,11 @@ namespace System.Device.Location
                 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out latitude)
                 || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out longitude))
                 return false;
-            Position = new GeoPosition<GeoCoordinate>(DateTimeOffset.Now, new GeoCoordinate(latitude, longitude));
+            Position = new GeoPosition<GeoCoordinate>(new GeoCoordinate(latitude, longitude));
             return true;
         }
 
         public void Stop()
-        {
-        }
-
-        public void Dispose()
         {
         }
     }

@@ -95,11 +95,6 @@ namespace System.Windows.Controls
 {
     public class Page : UserControl
     {
-        public Page()
-        {
-            NavigationContext = new NavigationContext(new Dictionary<string, string>());
-        }
-
         public NavigationService NavigationService { get; internal set; }
 
         public NavigationContext NavigationContext { get; internal set; }

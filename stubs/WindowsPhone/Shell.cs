@@ -93,14 +93,12 @@ namespace Microsoft.Phone.Shell
 
     public sealed class ShellTile
     {
-        private static readonly ShellTile[] tiles = { new ShellTile { NavigationUri = new Uri("/", UriKind.Relative) } };
+        private static readonly ShellTile[] tiles = { new ShellTile() };
 
         public static IEnumerable<ShellTile> ActiveTiles
         {
             get { return tiles; }
         }
-
-        public Uri NavigationUri { get; private set; }
 
         public void Update(ShellTileData data)
         {
@@ -229,17 +227,13 @@ namespace Microsoft.Phone.BackgroundTransfer
     {
         None,
         Transferring,
-        Waiting,
         Completed
     }
 
-    [Flags]
     public enum TransferPreferences
     {
         None = 0,
-        AllowCellular = 1,
-        AllowBattery = 2,
-        AllowCellularAndBattery = 3
+        AllowBattery = 2
     }
 
     public class BackgroundTransferEventArgs : EventArgs

@@ -153,8 +153,6 @@ namespace System.Windows
         private static object FindResource(string key, object root)
         {
             object found;
-            var element = root as FrameworkElement;
-            if (element != null && element.Resources.TryGetValue(key, out found)) return found;
             var app = root as Application ?? Application.Current;
             return app != null && app.Resources.TryGetValue(key, out found) ? found : null;
         }
