@@ -1,7 +1,8 @@
 // Replacement for the news server the app talks to (http://api.example/, and http://s.newsfeed.example/ for the
 // background agent), which can't be had. An HTTP listener on loopback that takes the app's requests for any host
 // (they arrive through http_proxy) and builds each reply from the request and its data file (news.xml), which it
-// reads again on every request.
+// reads again on every request. The city each device (imei) last chose is kept beside the data file, so that it
+// outlives the server.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,13 +19,16 @@ namespace NewsServer
     public class Server : IDisposable
     {
         private readonly string dataFile;
+        private readonly string devicesFile;
         private readonly TcpListener listener;
+        /// <summary>The device (imei) of each session id.</summary>
         private readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
         private int lastSession;
 
         public Server(string dataFile, int port)
         {
             this.dataFile = dataFile;
+            devicesFile = Path.ChangeExtension(dataFile, ".devices.xml");
             listener = new TcpListener(IPAddress.Loopback, port);
         }
 
@@ -122,6 +126,7 @@ namespace NewsServer
                               (request.Attribute("msgstamp") != null ? " msgstamp=" + (string)request.Attribute("msgstamp") : ""));
             var headlines = data.Element("msgs").Elements().ToList();
             string newest = headlines.Select(h => Stamp((string)h.Attribute("date"))).DefaultIfEmpty(0).Max().ToString();
+            string device, city;
             switch (cmd)
             {
                 case "reg":
@@ -129,7 +134,11 @@ namespace NewsServer
                     lock (sessions)
                     {
                         session = "S" + (++lastSession) + DateTime.Now.Ticks.ToString("x");
-                        sessions[session] = (string)data.Element("weather").Elements().First().Attribute("id");
+                        device = (string)request.Attribute("imei") ?? "";
+                        sessions[session] = device;
+                        // a new install registers anew with the first city; a login keeps the one the device last chose
+                        if (cmd == "reg") SaveCity(device, null);
+                        city = CityOf(device, data);
                     }
                     return new XElement("resp", new XAttribute("ret", "0"), new XAttribute("sessionid", session),
                         new XAttribute("heartbeatspan", (string)data.Attribute("heartbeatspan")),
@@ -137,12 +146,12 @@ namespace NewsServer
                         new XAttribute("msgstamp", newest), new XAttribute("hisstamp", (string)data.Attribute("hisstamp")),
                         new XElement(data.Element("tab")),
                         Msgs(headlines.Where(h => cmd == "reg" || Stamp((string)h.Attribute("date")) > stamp), newest),
-                        Weather(data, sessions[session]), Imsgs(data));
+                        Weather(data, city), Imsgs(data));
                 case "heartbeat":
-                    string city;
                     lock (sessions)
                     {
-                        if (!sessions.TryGetValue(session, out city)) return new XElement("resp", new XAttribute("ret", "-1"));
+                        if (!sessions.TryGetValue(session, out device)) return new XElement("resp", new XAttribute("ret", "-1"));
+                        city = CityOf(device, data);
                     }
                     foreach (var opened in request.Descendants("item"))
                         Console.WriteLine("news server: opened " + (string)opened.Attribute("url") + " at " + (string)opened.Attribute("time"));
@@ -164,7 +173,7 @@ namespace NewsServer
                     string cityId = (string)request.Attribute("city");
                     lock (sessions)
                     {
-                        if (sessions.ContainsKey(session)) sessions[session] = cityId;
+                        if (sessions.TryGetValue(session, out device)) SaveCity(device, cityId);
                     }
                     return new XElement("resp", new XAttribute("ret", "0"), Weather(data, cityId));
                 case "kb":
@@ -178,6 +187,28 @@ namespace NewsServer
         private static XElement Msgs(IEnumerable<XElement> headlines, string newest)
         {
             return new XElement("msgs", new XAttribute("cacheid", "c" + newest), headlines.Select(h => new XElement("item", h.Attributes())));
+        }
+
+        /// <summary>The city the device last chose; the first city of the data file for a device not seen before.</summary>
+        private string CityOf(string device, XElement data)
+        {
+            string city;
+            return LoadCities().TryGetValue(device, out city) ? city : (string)data.Element("weather").Elements().First().Attribute("id");
+        }
+
+        private Dictionary<string, string> LoadCities()
+        {
+            if (!File.Exists(devicesFile)) return new Dictionary<string, string>();
+            return XElement.Load(devicesFile).Elements().ToDictionary(d => (string)d.Attribute("imei"), d => (string)d.Attribute("city"));
+        }
+
+        /// <summary>Keeps the device's city; null forgets the device.</summary>
+        private void SaveCity(string device, string city)
+        {
+            var cities = LoadCities();
+            if (city == null) cities.Remove(device);
+            else cities[device] = city;
+            new XElement("devices", cities.Select(c => new XElement("device", new XAttribute("imei", c.Key), new XAttribute("city", c.Value)))).Save(devicesFile);
         }
 
         private static XElement Weather(XElement data, string cityId)

@@ -1,6 +1,7 @@
 // Stand-in for the phone launching the app: sets the working folder to the install folder, starts the UI thread,
 // creates App, raises Launching and navigates to the manifest's NavigationPage; then a device shell on stdin stands
-// in for the touch screen (show, tap NAME [N], appbar TEXT, back, wait SECONDS, agent, deactivate, activate, quit).
+// in for the touch screen (show, tap NAME [N], link HREF, appbar TEXT, back, wait SECONDS, agent, deactivate, activate,
+// quit).
 // Message boxes, tile updates, page and browser navigations and the agent's end are printed as they happen.
 using System;
 using System.Collections.Generic;
@@ -68,6 +69,9 @@ namespace PhoneHost
                         case "tap":
                             dispatcher.Invoke(() => Tap(rest));
                             break;
+                        case "link":
+                            dispatcher.Invoke(() => Link(rest));
+                            break;
                         case "appbar":
                             dispatcher.Invoke(() => AppBar(rest));
                             break;
@@ -104,7 +108,7 @@ namespace PhoneHost
                         case "quit":
                             return Quit();
                         default:
-                            Console.WriteLine("commands: show, tap NAME [N], appbar TEXT, back, wait SECONDS, agent, deactivate, activate, quit");
+                            Console.WriteLine("commands: show, tap NAME [N], link HREF, appbar TEXT, back, wait SECONDS, agent, deactivate, activate, quit");
                             break;
                     }
                 }
@@ -203,6 +207,15 @@ namespace PhoneHost
             if (selector != null && parts.Length > 1) selector.SelectedIndex = int.Parse(parts[1]);
             else if (element is UIElement) ((UIElement)element).Press();
             else if (element is ApplicationBarIconButton) ((ApplicationBarIconButton)element).Press();
+        }
+
+        /// <summary>A tap on a link in the shown page: its browser navigates to the HREF as the page gives it.</summary>
+        private static void Link(string href)
+        {
+            var page = CurrentPage;
+            var browser = page?.ElementNames.Select(page.FindName).OfType<WebBrowser>().FirstOrDefault();
+            if (browser == null) Console.WriteLine("no web browser on this page");
+            else browser.Navigate(new Uri(href, UriKind.RelativeOrAbsolute));
         }
 
         private static void AppBar(string text)
