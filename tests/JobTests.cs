@@ -266,11 +266,30 @@ namespace LanvaZo.Tests
             Phone.WaitFor(() => completed, "agent run");
             Assert.Contains("[tile] 资讯 | back: 资讯快报 | 地铁新线开通首日客流突破十万人次", Phone.Output);
             Assert.Contains("news server: kb sessionid=" + ConfigService.GetInstance().Config.SessionId, Phone.Output);
+
+            // with no server the run still ends
+            completed = false;
+            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Phone.ClosedPort());
+            try
+            {
+                Phone.Ui(() =>
+                {
+                    var agent = new PridaTro.ScheduledAgent();
+                    agent.Completed += (s, e) => completed = true;
+                    agent.Invoke(task);
+                });
+                Phone.WaitFor(() => completed, "agent run without a server");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("http_proxy", Phone.Proxy);
+            }
         }
 
         [Fact]
         public void Failures_NoServerOrABrokenReplyShowTheAppsMessageAndTheAppGoesOn()
         {
+            var hanging = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             Phone.Install();
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Phone.ClosedPort());
             try

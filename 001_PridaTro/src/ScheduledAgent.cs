@@ -107,7 +107,7 @@ namespace PridaTro
                     }
                 }
                 NotifyComplete();
-            }, postmsgs);
+            }, NotifyComplete, postmsgs);
 
         }
     }
