@@ -177,6 +177,8 @@ namespace LanvaZo.Tests
             Assert.True(item.IsRead);
             Assert.Equal(0, item.Top);
             Assert.Equal(item.Url, Phone.Page<NewsBrowserPage>().NavigationContext.QueryString["url"]);
+            Assert.Contains(item, ViewModelLocator.MainStatic.TabHotNews.NewsItems2);
+            Assert.Equal("http://img.newsportal.example/news/2001.jpg", item.Img);
 
             Phone.Ui(() => Phone.Frame.GoBack());
             Phone.Ui(() => Phone.Frame.GoBack());
@@ -184,6 +186,9 @@ namespace LanvaZo.Tests
             Assert.IsType<AttentionListPage>(Phone.Page<AttentionListPage>());
             Phone.Select("HotNewsListBox", 3);
             Assert.Equal("http://m.newsportal.example/news/1004.html", Phone.Page<NewsBrowserPage>().NavigationContext.QueryString["url"]);
+            Phone.Ui(() => Phone.Frame.GoBack());
+            Phone.Select("HotNewsListBox", 3);
+            Assert.IsType<NewsBrowserPage>(Phone.Page<NewsBrowserPage>());
         }
 
         [Fact]
@@ -206,8 +211,10 @@ namespace LanvaZo.Tests
             Assert.Equal("http://m.newsportal.example/zx.aspx?tomesid=" + sid, source());
             Phone.Ui(() => browser.Navigate(new Uri("http://m.newsportal.example/GoTonav?id=160")));
             Assert.Equal("http://m.newsportal.example/city.aspx?cellid=,,,&tomesid=" + sid, source());
+            Phone.Ui(() => browser.Navigate(new Uri("http://other.example/e.aspx?k=v")));
+            Assert.Equal("http://other.example/e.aspx?k=v", source());
             Phone.Ui(() => browser.Navigate(new Uri("http://m.newsportal.example/getImage?url=http://img.newsportal.example/x.jpg")));
-            Assert.Equal("http://img.newsportal.example/x.jpg?tomesid=" + sid, source());
+            Assert.Equal("http://img.newsportal.example/x.jpg", source());
 
             Phone.Ui(() =>
             {
@@ -218,7 +225,7 @@ namespace LanvaZo.Tests
             });
             var restored = Phone.Find<WebBrowser>("NewsWebBrowser");
             Assert.NotSame(browser, restored);
-            Assert.Equal("http://img.newsportal.example/x.jpg?tomesid=" + sid, Phone.Ui(() => restored.Source.ToString()));
+            Assert.Equal("http://img.newsportal.example/x.jpg", Phone.Ui(() => restored.Source.ToString()));
 
             Phone.Ui(() => Phone.Page<NewsBrowserPage>().ApplicationBar.Buttons.OfType<ApplicationBarIconButton>().First(b => b.Text == "back").Press());
             Phone.Ui(() => { });
@@ -301,9 +308,17 @@ namespace LanvaZo.Tests
                 Phone.WaitFor(() => Phone.Output.Contains("[message box] 抱歉！ 无法获取天气信息，请检查您的网络连接"), "weather failure message");
                 Phone.Tap("WeatherPanel");
                 Assert.IsType<WeatherPage>(Phone.Page<WeatherPage>());
+
+                // a server that never answers: the request fails at its timeout
+                hanging.Start();
+                Environment.SetEnvironmentVariable("http_proxy", "http://" + hanging.LocalEndpoint);
+                bool failed = false;
+                Phone.Ui(() => new WebClientMaker().StartWithPostAndTimeout(ConfigService.GetInstance().Config.RequestUrl, TimeSpan.FromSeconds(1), e => { }, () => failed = true, ""));
+                Phone.WaitFor(() => failed, "timeout of an unanswered request");
             }
             finally
             {
+                hanging.Stop();
                 Environment.SetEnvironmentVariable("http_proxy", Phone.Proxy);
             }
 
@@ -317,6 +332,10 @@ namespace LanvaZo.Tests
                 Assert.Null(ViewModelLocator.MainStatic.TabAttention);
                 Phone.Tap("txtMoreHotNews");
                 Assert.IsType<NewsListPage>(Phone.Page<NewsListPage>());
+
+                int shown = Phone.Output.Split("无法获取最新信息").Length;
+                PreGet.ParsePreGet("<response ret=\"0\" />");
+                Phone.WaitFor(() => Phone.Output.Split("无法获取最新信息").Length > shown, "broken page list message");
             }
             finally
             {

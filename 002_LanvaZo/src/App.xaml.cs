@@ -107,6 +107,7 @@ namespace LanvaZo
                     isolatedStorageHelper.CreateDirectory(@"PreGet/Portals/_default/Skins/Wap");
                     isolatedStorageHelper.CreateFileWithContent(@"PreGet/Portals/_default/Skins/Wap/Wap30.css", result, true);
                 }
+                sr.Close();
             }
         }
 

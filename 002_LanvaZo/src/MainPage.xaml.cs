@@ -59,6 +59,8 @@ namespace LanvaZo
                     newsItem.IsRead = true;
                     NavigationService.Navigate(newsItem.NavigateUri);
                 }
+                // Cleared so that the same item can be tapped again after coming back.
+                listBox.SelectedIndex = -1;
             }
         }
 
@@ -67,6 +69,7 @@ namespace LanvaZo
             if (lstPictures.SelectedIndex != -1)
             {
                 NavigationService.Navigate(new Uri("/Pages/PictureDetailPage.xaml?index=" + lstPictures.SelectedIndex, UriKind.Relative));
+                lstPictures.SelectedIndex = -1;
             }
         }
 

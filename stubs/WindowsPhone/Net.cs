@@ -1,6 +1,6 @@
-// Stand-in for System.Net.WebClient as the phone has it: UploadStringAsync and OpenReadAsync only, completion
-// raised through the caller's SynchronizationContext, and OpenReadCompleted's Result the whole reply in a seekable
-// stream. Built on HttpClient; the standard http_proxy setting is read for each request.
+// Stand-in for System.Net.WebClient as the phone has it: UploadStringAsync, OpenReadAsync and CancelAsync only,
+// completion raised through the caller's SynchronizationContext, and OpenReadCompleted's Result the whole reply in a
+// seekable stream. Built on HttpClient; the standard http_proxy setting is read for each request.
 using System.ComponentModel;
 using System.IO;
 using System.Net.Http;
@@ -74,27 +74,36 @@ namespace System.Net
 
         public event OpenReadCompletedEventHandler OpenReadCompleted;
 
+        private CancellationTokenSource cancel;
+
         public void UploadStringAsync(Uri address, string method, string data)
         {
-            Start(async client =>
+            Start(async (client, token) =>
             {
                 var request = new HttpRequestMessage(new HttpMethod(method), address) { Content = new StringContent(data, Encoding.UTF8) };
                 string contentType = Headers[HttpRequestHeader.ContentType];
                 if (contentType != null) request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
-                using (var response = await client.SendAsync(request))
-                    return await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
+                using (var response = await client.SendAsync(request, token))
+                    return await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync(token);
             }, (result, error) => UploadStringCompleted?.Invoke(this, new UploadStringCompletedEventArgs(result, error)));
         }
 
         public void OpenReadAsync(Uri address)
         {
-            Start(async client => new MemoryStream(await client.GetByteArrayAsync(address)),
+            Start(async (client, token) => new MemoryStream(await client.GetByteArrayAsync(address, token)),
                 (result, error) => OpenReadCompleted?.Invoke(this, new OpenReadCompletedEventArgs(result, error)));
         }
 
-        private void Start<T>(Func<HttpClient, Task<T>> send, Action<T, Exception> complete) where T : class
+        /// <summary>Stops the request under way; its completion comes with a RequestCanceled error.</summary>
+        public void CancelAsync()
+        {
+            cancel?.Cancel();
+        }
+
+        private void Start<T>(Func<HttpClient, CancellationToken, Task<T>> send, Action<T, Exception> complete) where T : class
         {
             IsBusy = true;
+            var token = (cancel = new CancellationTokenSource()).Token;
             var context = SynchronizationContext.Current;
             Task.Run(async () =>
             {
@@ -102,11 +111,11 @@ namespace System.Net
                 Exception error = null;
                 try
                 {
-                    using (var client = PhoneHttp.Create()) result = await send(client);
+                    using (var client = PhoneHttp.Create()) result = await send(client, token);
                 }
                 catch (Exception e)
                 {
-                    error = new WebException(e.Message, e);
+                    error = token.IsCancellationRequested ? new WebException("The request was canceled.", WebExceptionStatus.RequestCanceled) : new WebException(e.Message, e);
                 }
                 SendOrPostCallback done = _ =>
                 {

@@ -222,8 +222,8 @@ namespace LanvaZo.BLL
                                                         {
                                                             using (Stream s0 = e.Result)
                                                             {
-                                                                pictureViewModel.IsoPbitmap = new BitmapImage();
-                                                                pictureViewModel.IsoPbitmap.SetSource(s0);
+                                                                pictureViewModel.IsoBitmap = new BitmapImage();
+                                                                pictureViewModel.IsoBitmap.SetSource(s0);
                                                                 SaveFileToStorage(@"Pictures\Img\" + pictureViewModel.IsoImg,
                                                                                   s0);
                                                             }
@@ -299,8 +299,8 @@ namespace LanvaZo.BLL
                                                     {
                                                         using (Stream s0 = e.Result)
                                                         {
-                                                            pictureViewModel.IsoPbitmap = new BitmapImage();
-                                                            pictureViewModel.IsoPbitmap.SetSource(s0);
+                                                            pictureViewModel.IsoBitmap = new BitmapImage();
+                                                            pictureViewModel.IsoBitmap.SetSource(s0);
                                                             SaveFileToStorage(@"Pictures\Img\" + pictureViewModel.IsoImg,
                                                                               s0);
                                                         }
@@ -371,6 +371,7 @@ namespace LanvaZo.BLL
                     isfs.Write(buffer, 0, si);
                 }
             }
+            isoFile.Dispose();
 
         }
 

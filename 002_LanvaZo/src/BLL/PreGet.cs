@@ -77,9 +77,11 @@ namespace LanvaZo.BLL
              // objects.
              ThreadPool.QueueUserWorkItem(state =>      
             {
+              try
+              {
                   XElement resp = XElement.Parse(strXml);
-                  // ret="-1" means no content; any other value continues, and an absent ret
-                  // attribute throws.
+                  // ret="-1" means no content; any other value continues. A reply that is not
+                  // XML, or lacks ret or cnts, is reported as a failed request.
                   if (resp.Attribute("ret").Value == "-1")
                   {
                       return;
@@ -97,6 +99,11 @@ namespace LanvaZo.BLL
                       // earlier copy.
                       mh.CreateFileWithContent("PreGet\\" + MD5 + ".html", item_node.Value, false);
                   }
+              }
+              catch (Exception)
+              {
+                  Framework.Helpers.DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(OnFailedWebRequest);
+              }
             });
         }
 

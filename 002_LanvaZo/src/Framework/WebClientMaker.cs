@@ -53,9 +53,10 @@ namespace LanvaZo.Framework
             DispatcherTimerHelper.On(timeout,
                                       () =>
                                       {
-                                          if (!webClient.IsBusy && !requestState.WasFailureOrCompleteInvoked)
+                                          if (webClient.IsBusy && !requestState.WasFailureOrCompleteInvoked)
                                           {
                                               requestState.WasFailureInvoked = true;
+                                              webClient.CancelAsync();
 
                                               OnTimeoutOrTechFail();
                                           }

@@ -33,6 +33,8 @@ namespace LanvaZo.Pages
                     newsItem.IsRead = true;
                     NavigationService.Navigate(new Uri("/Pages/NewsBrowserPage.xaml?url=" + newsItem.Url.Replace("&", "^"), UriKind.Relative));
                 }
+                // Cleared so that the same item can be tapped again after coming back.
+                listBox.SelectedIndex = -1;
             }
         }
 

@@ -84,7 +84,7 @@ namespace LanvaZo.Pages
 
             LoadingProgressBar.Height = 8;
 
-            if (!e.Uri.ToString().Contains("tomesid") && !e.Uri.ToString().Contains(".html") && !e.Uri.ToString().Contains("GoTonav?id=") && !e.Uri.ToString().Contains("getImage?") && !e.Uri.ToString().Contains("sina"))
+            if (!e.Uri.ToString().Contains("tomesid") && !e.Uri.ToString().Contains(".html") && !e.Uri.ToString().Contains("GoTonav?id=") && !e.Uri.ToString().Contains("getImage?") && !e.Uri.ToString().Contains("sina") && IsArticleSite(e.Uri))
             {
                 if (e.Uri.ToString().StartsWith("http"))
                 {
@@ -174,6 +174,12 @@ namespace LanvaZo.Pages
                 e.Cancel = true;
                 NewsWebBrowser.Navigate(new Uri(url, UriKind.RelativeOrAbsolute));
             }
+        }
+
+        // The session id is only for the site of the opened article; a link to another site goes there without it.
+        private bool IsArticleSite(Uri uri)
+        {
+            return new Uri(_lastHttpUrl, uri).Host == new Uri(NavigationContext.QueryString["url"].Replace("^", "&")).Host;
         }
 
         private void NewsWebBrowser_LoadCompleted(object sender, NavigationEventArgs e)

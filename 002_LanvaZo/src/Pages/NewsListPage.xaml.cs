@@ -41,6 +41,8 @@ namespace LanvaZo.Pages
                      // '^', which the browser page has to swap back.
                      NavigationService.Navigate(new Uri("/Pages/NewsBrowserPage.xaml?url="+newsItem.Url.Replace("&","^"), UriKind.Relative));
                 }
+                // Cleared so that the same item can be tapped again after coming back.
+                listbox.SelectedIndex = -1;
             }
         }
 

@@ -90,7 +90,8 @@ namespace LanvaZo.ViewModel
             }
             set
             {
-                Bitmap = value;
+                // The getter builds the picture from Img, so a picture set here is kept as its address.
+                Img = value.UriSource.OriginalString;
                 NotifyPropertyChanged("Bitmap");
             }
         }
@@ -103,7 +104,7 @@ namespace LanvaZo.ViewModel
             }
             set
             {
-                Pbitmap = value;
+                Pimg = value.UriSource.OriginalString;
                 NotifyPropertyChanged("Pbitmap");
             }
         }

@@ -71,12 +71,11 @@ namespace LanvaZo.ViewModel
                 var newsitems = new ObservableCollection<NewsItem>();
                 list.ToList().ForEach(newsItem =>
                 {
-                    // Changes the shared NewsItem objects themselves, so NewsItems also loses Img
-                    // and Brief2 for every item whose Top is not 1.
+                    // Brief2 is this list's brief, kept on the shared NewsItem objects: empty for
+                    // every item whose Top is not 1. Img is left as it is, for NewsItems.
                     if (newsItem.Top!=1)
                     {
                        newsItem.Brief2 = "";
-                       newsItem.Img = ""; 
                     }
                     else
                     {

@@ -4,10 +4,9 @@ using System.ComponentModel;
 namespace LanvaZo.ViewModel
 {
     /// <summary>
-    /// Bindable tab settings. It declares PropertyChanged but does not implement
-    /// INotifyPropertyChanged, so bindings that look for the interface will not subscribe.
+    /// Bindable tab settings; every setter raises PropertyChanged with the property's own name.
     /// </summary>
-    public class TabViewModel
+    public class TabViewModel : INotifyPropertyChanged
     {
         private int _id;
 

@@ -30,10 +30,25 @@ namespace LanvaZo.Framework.Helpers
                 {
                     var asyncState = beginGetRequestresult.AsyncState;
                     request.ContentType = "application/x-www-form-urlencoded";
-                    Stream sr = request.EndGetRequestStream(beginGetRequestresult);
-                    StreamWriter sw = new StreamWriter(sr);
-                    sw.Write(postStr);
-                    sw.Close();
+                    try
+                    {
+                        Stream sr = request.EndGetRequestStream(beginGetRequestresult);
+                        StreamWriter sw = new StreamWriter(sr);
+                        sw.Write(postStr);
+                        sw.Close();
+                    }
+                    catch (Exception)
+                    {
+                        // No connection, or aborted by the timer below before the request was sent.
+                        if (!requestState.WasFailureOrCompleteInvoked)
+                        {
+                            onTimeoutOrTechFail();
+                        }
+
+                        requestState.WasFailureInvoked = true;
+
+                        return;
+                    }
 
                     request.BeginGetResponse(
                     resultBeginGetResponse =>
