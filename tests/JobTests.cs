@@ -264,12 +264,13 @@ namespace LanvaZo.Tests
             Phone.Start();
             var task = ScheduledActionService.Find(WallBulletin.PeriodicTaskName) as ScheduledTask;
             bool completed = false;
-            Phone.Ui(() =>
+            Action run = () => Phone.Ui(() =>
             {
                 var agent = new PridaTro.ScheduledAgent();
                 agent.Completed += (s, e) => completed = true;
                 agent.Invoke(task);
             });
+            run();
             Phone.WaitFor(() => completed, "agent run");
             Assert.Contains("[tile] 资讯 | back: 资讯快报 | 地铁新线开通首日客流突破十万人次", Phone.Output);
             Assert.Contains("news server: kb sessionid=" + ConfigService.GetInstance().Config.SessionId, Phone.Output);
@@ -279,12 +280,7 @@ namespace LanvaZo.Tests
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Phone.ClosedPort());
             try
             {
-                Phone.Ui(() =>
-                {
-                    var agent = new PridaTro.ScheduledAgent();
-                    agent.Completed += (s, e) => completed = true;
-                    agent.Invoke(task);
-                });
+                run();
                 Phone.WaitFor(() => completed, "agent run without a server");
             }
             finally
