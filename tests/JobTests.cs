@@ -94,7 +94,7 @@ namespace LanvaZo.Tests
                     HeartBeat.StartService();
                 });
                 Phone.WaitFor(() => ConfigService.GetInstance().Config.MsgsTamp == "201512141200", "heartbeat reply");
-                var attention = DataService.GetInstance().RootModel.PItems[0].NewsItems;
+                var attention = DataService.GetInstance().RootModel.PanoramaItems[0].NewsItems;
                 Assert.Equal("新的头条", attention[2].Title);
                 Assert.Equal(2, attention.Take(2).Count(n => n.Top == 1));
                 Assert.Contains("opened http://m.newsportal.example/news/1003.html", Phone.Output);

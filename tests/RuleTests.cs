@@ -32,10 +32,10 @@ namespace LanvaZo.Tests
             DataService.GetInstance().ParseToPanoramaItems();
 
             Assert.Equal("5", config.NextSpan);
-            Assert.Equal(new[] { 130, 120 }, Root.PItems.Take(2).Select(p => p.Tab.Id));
-            Assert.Equal("年末购物季 全场优惠", Root.PItems[1].ImsgItem.Title);
-            Assert.Equal(new[] { "全市地铁新线今日开通运营", "冬季供暖全面启动 室温达标率提升" }, Root.PItems[0].NewsItems.Take(2).Select(n => n.Title));
-            var more = Root.PItems.Last();
+            Assert.Equal(new[] { 130, 120 }, Root.PanoramaItems.Take(2).Select(p => p.Tab.Id));
+            Assert.Equal("年末购物季 全场优惠", Root.PanoramaItems[1].ImsgItem.Title);
+            Assert.Equal(new[] { "全市地铁新线今日开通运营", "冬季供暖全面启动 室温达标率提升" }, Root.PanoramaItems[0].NewsItems.Take(2).Select(n => n.Title));
+            var more = Root.PanoramaItems.Last();
             Assert.Equal("更多", more.Tab.Txt);
             Assert.Equal(new[] { "资讯中心", "本地", "关注设置" }, more.NewsItems.Select(n => n.Title));
             Assert.Equal("../Images/More/Information.jpg", more.NewsItems[0].LocalImgUrl.OriginalString);
@@ -56,14 +56,14 @@ namespace LanvaZo.Tests
             DataService.GetInstance().ParseToPanoramaItems();
 
             Assert.Equal(new[] { 130, 120 }, Root.TabItems.Select(t => t.Id));
-            var kept = Root.PItems[0].NewsItems;
+            var kept = Root.PanoramaItems[0].NewsItems;
             Assert.Equal(60, kept.Count);
             Assert.Equal(new[] { "n60", "n50", "n40" }, kept.Take(3).Select(n => n.Title));
             Assert.Equal(0, Root.NewsItems.Single(n => n.Title == "n30").Top);
             Assert.Equal(60, Root.NewsItems.Count);
             Assert.DoesNotContain(dropped, Root.NewsItems);
             Assert.False(helper.FileExists("PreGet\\" + dropped.MD5 + ".html"));
-            Assert.Empty(Root.PItems[1].NewsItems);
+            Assert.Empty(Root.PanoramaItems[1].NewsItems);
         }
 
         [Fact]
@@ -73,8 +73,8 @@ namespace LanvaZo.Tests
             Func<string, int, NewsItem> news = (title, top) => new NewsItem { Tid = 130, Title = title, Top = top };
             var tab = new TabNewsViewModel { Tab = new TabItem { Id = 130 }, NewsItems = new ObservableCollection<NewsItem> { news("t1", 1), news("t2", 1), news("old", 0) } };
             var onlyTop = new TabNewsViewModel { Tab = new TabItem { Id = 120 }, NewsItems = new ObservableCollection<NewsItem> { new NewsItem { Tid = 120, Title = "t", Top = 1 } } };
-            Root.PItems.Add(tab);
-            Root.PItems.Add(onlyTop);
+            Root.PanoramaItems.Add(tab);
+            Root.PanoramaItems.Add(onlyTop);
 
             HeartBeat.UpdateNews(new ObservableCollection<NewsItem> { news("a", 0), news("b", 0), new NewsItem { Tid = 120, Title = "c" } });
 

@@ -67,20 +67,20 @@ namespace LanvaZo
             }
             if (isolatedStorageHelper.GetSetting("PictureItems") != null)
             {
-                var newsItem =
+                var pictureItems =
                     isolatedStorageHelper.GetSetting("PictureItems") as System.Collections.ObjectModel.ObservableCollection<Model.PictureItem>;
-                foreach (var item in newsItem)
+                foreach (var item in pictureItems)
                 {
-                    var t = new PictureItemViewModel();
+                    var picture = new PictureItemViewModel();
 
-                    t.Title = item.Title;
-                    t.Date = item.Date;
-                    t.Idate = item.Idate;
-                    t.From = item.From;
-                    t.Txt = item.Txt;
-                    t.Img = item.Img;
-                    t.Pimg = item.Pimg;
-                    DataService.GetInstance().RootModel.PictureItems.Add(t);
+                    picture.Title = item.Title;
+                    picture.Date = item.Date;
+                    picture.Idate = item.Idate;
+                    picture.From = item.From;
+                    picture.Txt = item.Txt;
+                    picture.Img = item.Img;
+                    picture.Pimg = item.Pimg;
+                    DataService.GetInstance().RootModel.PictureItems.Add(picture);
                 }
             }
             if (isolatedStorageHelper.GetSetting("WeatherItems") != null)
@@ -119,23 +119,23 @@ namespace LanvaZo
             isolatedStorageHelper.SetSetting("SessionId", ConfigService.GetInstance().Config.SessionId);
             isolatedStorageHelper.SetSetting("NewsItems", DataService.GetInstance().RootModel.NewsItems);
 
-            var newsItem = new System.Collections.ObjectModel.ObservableCollection<Model.PictureItem>();
+            var pictureItems = new System.Collections.ObjectModel.ObservableCollection<Model.PictureItem>();
 
             foreach (var item in DataService.GetInstance().RootModel.PictureItems)
             {
-                var t = new Model.PictureItem();
-                t.Title = item.Title;
-                t.Date = item.Date;
-                t.Idate = item.Idate;
-                t.From = item.From;
-                t.Txt = item.Txt;
-                t.Img = item.Img;
-                t.Pimg = item.Pimg;
+                var picture = new Model.PictureItem();
+                picture.Title = item.Title;
+                picture.Date = item.Date;
+                picture.Idate = item.Idate;
+                picture.From = item.From;
+                picture.Txt = item.Txt;
+                picture.Img = item.Img;
+                picture.Pimg = item.Pimg;
 
-                newsItem.Add(t);
+                pictureItems.Add(picture);
             }
 
-            isolatedStorageHelper.SetSetting("PictureItems", newsItem);
+            isolatedStorageHelper.SetSetting("PictureItems", pictureItems);
             isolatedStorageHelper.SetSetting("WeatherItems", DataService.GetInstance().RootModel.WeatherItems);
 
             isolatedStorageHelper.SetSetting("Opened", DataService.GetInstance().RootModel.OpenedNews);

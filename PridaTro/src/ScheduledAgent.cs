@@ -63,15 +63,15 @@ namespace PridaTro
             //最新快报
 
             string postmsgs = string.Empty;
-            StringBuilder postmsgsBuiler = new StringBuilder();
-            postmsgsBuiler.Append("<request  ")
+            StringBuilder postmsgsBuilder = new StringBuilder();
+            postmsgsBuilder.Append("<request  ")
                 .Append("cmd=\"kb\" ")
                 .Append("pid=\"2.8\" ")
                 .Append("sessionid=\"" + sessionId + "\" ")
                 .Append("fake=\"1\" ")
                 .Append("/>");
 
-            postmsgs = postmsgsBuiler.ToString();
+            postmsgs = postmsgsBuilder.ToString();
             
 
             WebClientMaker wcm = new WebClientMaker();

@@ -34,7 +34,7 @@ namespace LanvaZo.BLL
             RootModel.TabNewsItems = new ObservableCollection<TabNewsViewModel>();
             RootModel.Pictures = new PicturesViewModel { Pictures = new ObservableCollection<PictureItemViewModel>() };
             RootModel.WeatherItems = new WeatherViewModel();
-            RootModel.PItems = new ObservableCollection<TabNewsViewModel>();
+            RootModel.PanoramaItems = new ObservableCollection<TabNewsViewModel>();
             RootModel.OpenedNews = new List<Opened>();
         }
 
@@ -85,7 +85,7 @@ namespace LanvaZo.BLL
                 if (tabItem.Type == 0)
                 {
                     TabNewsViewModel tabNews = new TabNewsViewModel { Tab = tabItem };
-                    RootModel.PItems.Add(tabNews);
+                    RootModel.PanoramaItems.Add(tabNews);
                     // When several entries share this tab's Id, the last one wins.
                     if (RootModel.Imsgs != null)
                     {
@@ -176,9 +176,9 @@ namespace LanvaZo.BLL
 			//更多图片
 			moreNewsItems.Add(new NewsItem { Title = "关注设置", Url = "http://m.newsportal.example/gzh.aspx", LocalImgUrl = new Uri("../Images/More/Attention.jpg", UriKind.Relative) });
 			// The "more" page always comes last, after every tab has been read.
-			TabNewsViewModel tabNewss = new TabNewsViewModel { Tab = new TabItem { Txt = "更多" } };
-			RootModel.PItems.Add(tabNewss);
-			tabNewss.NewsItems = moreNewsItems;
+			TabNewsViewModel moreTabNews = new TabNewsViewModel { Tab = new TabItem { Txt = "更多" } };
+			RootModel.PanoramaItems.Add(moreTabNews);
+			moreTabNews.NewsItems = moreNewsItems;
         }
 
         /// <summary>
@@ -189,15 +189,15 @@ namespace LanvaZo.BLL
             //读取前20张
             var resPictures = DataService.GetInstance().RootModel.PictureItems.OrderByDescending(p => p.Date).Take(20);
             //相减剩下的需要删除的图片
-            var delPicutres = DataService.GetInstance().RootModel.PictureItems.Except(resPictures).ToList();
+            var delPictures = DataService.GetInstance().RootModel.PictureItems.Except(resPictures).ToList();
             // Everything except the 20 newest pictures is dropped, both its small and large files
             // and its entry.
-            foreach (var delPicutre in delPicutres)
+            foreach (var delPicture in delPictures)
             {
                 IsolatedStorageHelper oIsolatedStorage = new IsolatedStorageHelper();
-                oIsolatedStorage.DeleteFile("Pictures\\Pimg\\" + delPicutre.IsoPimg);
-                oIsolatedStorage.DeleteFile("Pictures\\Img\\" + delPicutre.IsoImg);
-                DataService.GetInstance().RootModel.PictureItems.Remove(delPicutre);
+                oIsolatedStorage.DeleteFile("Pictures\\Pimg\\" + delPicture.IsoPimg);
+                oIsolatedStorage.DeleteFile("Pictures\\Img\\" + delPicture.IsoImg);
+                DataService.GetInstance().RootModel.PictureItems.Remove(delPicture);
             }
 
             // Pictures are matched by Title, so two pictures with the same title appear only once.

@@ -74,7 +74,7 @@ namespace LanvaZo.BLL
             PostStr = PostStringBuilder.BuildHeartBeatStr(config.Config.SessionId, config.Config.Pid, config.Config.Cellid, config.Config.MsgsTamp, config.Config.TabId, "", "1");
             
             WebClientMaker = new WebClientMaker();
-            WebClientMaker.StartWithPostAndTimeout(config.Config.RequestUrl, TimeSpan.FromSeconds(15), OnSeccessfulWebRequest, () =>
+            WebClientMaker.StartWithPostAndTimeout(config.Config.RequestUrl, TimeSpan.FromSeconds(15), OnSuccessfulWebRequest, () =>
             {
                 Framework.Helpers.DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(OnFailedWebRequest);
             }, PostStr);
@@ -89,7 +89,7 @@ namespace LanvaZo.BLL
             DispatcherTimerHelper.On(TimeSpan.FromSeconds(int.Parse(ConfigService.GetInstance().Config.NextSpan) * 60), StartRequest);
         }
 
-        private static void OnSeccessfulWebRequest(UploadStringCompletedEventArgs e)
+        private static void OnSuccessfulWebRequest(UploadStringCompletedEventArgs e)
         {
             // Stored first so the parsers below and any later reader work from the same persisted
             // response.
@@ -241,7 +241,7 @@ namespace LanvaZo.BLL
         /// </summary>
         public static void UpdateNews(ObservableCollection<NewsItem> NewsItems)
         {
-            foreach (TabNewsViewModel pItem in DataService.GetInstance().RootModel.PItems)
+            foreach (TabNewsViewModel pItem in DataService.GetInstance().RootModel.PanoramaItems)
             {
                 foreach (NewsItem nItem in NewsItems)
                 {

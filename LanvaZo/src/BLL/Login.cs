@@ -69,7 +69,7 @@ namespace LanvaZo.BLL
             // the UI thread so the message box can be shown.
             WebClientMaker.StartWithPostAndTimeout(config.Config.RequestUrl,
                                                    TimeSpan.FromSeconds(15),
-                                                   OnSeccessfulWebRequest,
+                                                   OnSuccessfulWebRequest,
                                                    () =>
                                                        DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(
                                                            OnFailedWebRequest),
@@ -78,7 +78,7 @@ namespace LanvaZo.BLL
 
         /// <summary>
         /// Same register-or-login choice as StartRequest, but the caller's handler replaces
-        /// OnSeccessfulWebRequest, so none of the caching, parsing or tab setup happens unless the
+        /// OnSuccessfulWebRequest, so none of the caching, parsing or tab setup happens unless the
         /// caller does it.
         /// </summary>
         public static void StartRequestWithOnSuccessful(Action<UploadStringCompletedEventArgs> OnSuccessful)
@@ -135,7 +135,7 @@ namespace LanvaZo.BLL
         /// only after that are the config and session id saved and the tabs built from the parsed
         /// data.
         /// </summary>
-        public static void OnSeccessfulWebRequest(UploadStringCompletedEventArgs e)
+        public static void OnSuccessfulWebRequest(UploadStringCompletedEventArgs e)
         {
 
             DataService dataService = DataService.GetInstance();
@@ -150,12 +150,12 @@ namespace LanvaZo.BLL
 
             dataService.ParseToPanoramaItems();
 
-            ViewModelLocator.MainStatic.TabNewsItems =  dataService.RootModel.PItems;
+            ViewModelLocator.MainStatic.TabNewsItems =  dataService.RootModel.PanoramaItems;
             // Assumes the parsed data holds at least three tab items; fewer throws an index error
             // after the config has already been saved.
-            ViewModelLocator.MainStatic.TabAttention = dataService.RootModel.PItems[0];
-            ViewModelLocator.MainStatic.TabHotNews = dataService.RootModel.PItems[1];
-            ViewModelLocator.MainStatic.TabOther = dataService.RootModel.PItems[2];
+            ViewModelLocator.MainStatic.TabAttention = dataService.RootModel.PanoramaItems[0];
+            ViewModelLocator.MainStatic.TabHotNews = dataService.RootModel.PanoramaItems[1];
+            ViewModelLocator.MainStatic.TabOther = dataService.RootModel.PanoramaItems[2];
 
             ViewModelLocator.MainStatic.WeatherVm = dataService.RootModel.WeatherItems;
 

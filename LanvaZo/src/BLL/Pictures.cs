@@ -77,11 +77,11 @@ namespace LanvaZo.BLL
             // Failure is moved onto the UI thread because it shows a message box and touches bound
             // pictures.
             WebClientMaker.StartWithPostAndTimeout(configService.Config.RequestUrl, TimeSpan.FromSeconds(30),
-                                                    OnSeccessfulWebRequest,
+                                                    OnSuccessfulWebRequest,
                                                     () => DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(OnFailedWebRequest), PostStr);
         }
 
-        public static void StartRequestWithOnSeccessful(Action<UploadStringCompletedEventArgs> OnSeccessful)
+        public static void StartRequestWithOnSuccessful(Action<UploadStringCompletedEventArgs> OnSuccessful)
         {
             ConfigService configService = ConfigService.GetInstance();
             //当PictureItems为空时，说明是第一次请求图集
@@ -93,10 +93,10 @@ namespace LanvaZo.BLL
             PostStr = PostStringBuilder.BuildPictureStr(configService.Config.SessionId, configService.Config.Pid, configService.Config.PictureVer, "140",
                                                         "1");
             WebClientMaker = new WebClientMaker();
-            WebClientMaker.StartWithPostAndTimeout(configService.Config.RequestUrl, TimeSpan.FromSeconds(30), OnSeccessful, () => DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(OnFailedWebRequest), PostStr);
+            WebClientMaker.StartWithPostAndTimeout(configService.Config.RequestUrl, TimeSpan.FromSeconds(30), OnSuccessful, () => DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(OnFailedWebRequest), PostStr);
         }
 
-        private static void OnSeccessfulWebRequest(UploadStringCompletedEventArgs e)
+        private static void OnSuccessfulWebRequest(UploadStringCompletedEventArgs e)
         {
             // The reply is stored before parsing, so a later start can rebuild the gallery without
             // the network.
@@ -242,7 +242,7 @@ namespace LanvaZo.BLL
         /// <summary>
         /// Stored previews only; never downloads, so entries with no file keep a null IsoPbitmap.
         /// </summary>
-        public static void LoadPrivewPictureFromIso()
+        public static void LoadPreviewPictureFromIso()
         {
             IsolatedStorageHelper ish = new IsolatedStorageHelper();
             foreach (PictureItemViewModel pictureViewModel in DataService.GetInstance().RootModel.Pictures.Pictures)

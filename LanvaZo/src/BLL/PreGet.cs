@@ -47,7 +47,7 @@ namespace LanvaZo.BLL
             PostStr = PostStringBuilder.BuildPreGetStr(config.Config.SessionId, config.Config.Pid , config.Config.MsgsCacheid, "1", "1");
 
             WebClientMaker = new WebClientMaker();
-            WebClientMaker.StartWithPostAndTimeout(config.Config.RequestUrl, TimeSpan.FromSeconds(30), OnSeccessfulWebRequest, () =>
+            WebClientMaker.StartWithPostAndTimeout(config.Config.RequestUrl, TimeSpan.FromSeconds(30), OnSuccessfulWebRequest, () =>
             {
                 Framework.Helpers.DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(OnFailedWebRequest);
             }, PostStr);
@@ -56,18 +56,18 @@ namespace LanvaZo.BLL
         /// <summary>
         /// Same request as StartRequest, but the caller handles the response.
         /// </summary>
-        public static void StartServiceWithOnSeccessful(Action<UploadStringCompletedEventArgs> OnSeccessful)
+        public static void StartServiceWithOnSuccessful(Action<UploadStringCompletedEventArgs> OnSuccessful)
         {
             ConfigService config = ConfigService.GetInstance();
             PostStr = PostStringBuilder.BuildPreGetStr(config.Config.SessionId, config.Config.Pid, config.Config.MsgsCacheid, "1", "1");
 
             WebClientMaker = new WebClientMaker();
-            WebClientMaker.StartWithPostAndTimeout(config.Config.RequestUrl, TimeSpan.FromSeconds(30), OnSeccessful, () =>
+            WebClientMaker.StartWithPostAndTimeout(config.Config.RequestUrl, TimeSpan.FromSeconds(30), OnSuccessful, () =>
             {
                 Framework.Helpers.DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(OnFailedWebRequest);
             }, PostStr);
         }
-        private static void OnSeccessfulWebRequest(UploadStringCompletedEventArgs e)
+        private static void OnSuccessfulWebRequest(UploadStringCompletedEventArgs e)
         {           
             ParsePreGet(e.Result);
         }
@@ -87,17 +87,17 @@ namespace LanvaZo.BLL
                       return;
                   }
 
-                  IsolatedStorageHelper mh = new IsolatedStorageHelper();
+                  IsolatedStorageHelper isolatedStorageHelper = new IsolatedStorageHelper();
                   XElement coArray = resp.Element("cnts");
 
                   //保存md5，content到独立存储
-                  mh.CreateDirectory("PreGet");
+                  isolatedStorageHelper.CreateDirectory("PreGet");
                   foreach (XElement item_node in coArray.Elements())
                   {
                       string MD5 = MD5Helper.GetMd5String(item_node.Attribute("url").Value);
                       // Same URL gives the same file name, so a page fetched again replaces the
                       // earlier copy.
-                      mh.CreateFileWithContent("PreGet\\" + MD5 + ".html", item_node.Value, false);
+                      isolatedStorageHelper.CreateFileWithContent("PreGet\\" + MD5 + ".html", item_node.Value, false);
                   }
               }
               catch (Exception)

@@ -55,7 +55,7 @@ namespace LanvaZo.BLL
             WebClientMaker = new WebClientMaker();
             WebClientMaker.StartWithPostAndTimeout(config.Config.RequestUrl,
                                                    TimeSpan.FromSeconds(15),
-                                                   OnSeccessfulWebRequest,
+                                                   OnSuccessfulWebRequest,
                                                    () =>
                                                        DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(
                                                            OnFailedWebRequest),
@@ -66,14 +66,14 @@ namespace LanvaZo.BLL
          /// Takes a numeric city id and uses the caller's handler, so the result is neither cached
          /// nor parsed here.
          /// </summary>
-         public static void StartRequestWithOnSeccessful(int cityId, Action<UploadStringCompletedEventArgs> OnSeccessful)
+         public static void StartRequestWithOnSuccessful(int cityId, Action<UploadStringCompletedEventArgs> OnSuccessful)
          {
              ConfigService config = ConfigService.GetInstance();
              PostStr = PostStringBuilder.BuildWeatherStr(config.Config.SessionId, config.Config.Pid,cityId.ToString(), "1");
              WebClientMaker = new WebClientMaker();
              WebClientMaker.StartWithPostAndTimeout(config.Config.RequestUrl,
                                                     TimeSpan.FromSeconds(15),
-                                                    OnSeccessful,
+                                                    OnSuccessful,
                                                     () =>
                                                         DispatcherHelper.BeginInvokeOnUIThreadAtEndOfQueue(
                                                             OnFailedWebRequest),
@@ -84,7 +84,7 @@ namespace LanvaZo.BLL
          /// The raw reply is cached before parsing, so the stored value is kept even if parsing
          /// fails.
          /// </summary>
-         private static void OnSeccessfulWebRequest(UploadStringCompletedEventArgs e)
+         private static void OnSuccessfulWebRequest(UploadStringCompletedEventArgs e)
          {
              LastWebRequestResult = e.Result;
              XmlParser.ParseWeather(LastWebRequestResult);

@@ -11,11 +11,11 @@ namespace LanvaZo.Framework
         /// Runs action once after the interval, then stops the timer. Must be called on the UI
         /// thread, as DispatcherTimer ticks on the dispatcher of the creating thread.
         /// </summary>
-        public static void On(TimeSpan fromSeconds, Action action)
+        public static void On(TimeSpan interval, Action action)
         {
             var t = new System.Windows.Threading.DispatcherTimer
             {
-                Interval = fromSeconds
+                Interval = interval
             };
             t.Tick += (s, args) =>
             {
@@ -29,13 +29,13 @@ namespace LanvaZo.Framework
         /// Same one-shot delay, but the timer is created on the UI dispatcher, so it can be called
         /// from any thread.
         /// </summary>
-        public static void OnWithDispatcher(TimeSpan fromSeconds, Action action)
+        public static void OnWithDispatcher(TimeSpan interval, Action action)
         {
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                var t = new System.Windows.Threading.DispatcherTimer
                {
-                   Interval = fromSeconds
+                   Interval = interval
                };
                 t.Tick += (s, args) =>
                 {

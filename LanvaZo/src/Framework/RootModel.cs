@@ -35,6 +35,6 @@ namespace LanvaZo.Framework
         public IList<Opened> OpenedNews;
        
 
-        public ObservableCollection<TabNewsViewModel> PItems { get; set; }
+        public ObservableCollection<TabNewsViewModel> PanoramaItems { get; set; }
     }
 }

@@ -339,7 +339,7 @@ namespace LanvaZo.Framework
         /// </summary>
         public static List<City> ParseCity()
         {
-            var city = new List<City>();
+            var cities = new List<City>();
             ////全部列表文件
             XElement root = XElement.Load("city.xml");
             //遍历tag数据       
@@ -355,10 +355,10 @@ namespace LanvaZo.Framework
                     cityItem.Name = item2.Attribute("name").Value;
                     cityItem.Pinyin = item2.Attribute("py").Value;
                     cityItem.Province = item.Attribute("name").Value;
-                    city.Add(cityItem);
+                    cities.Add(cityItem);
                 }
             }
-            return city;
+            return cities;
         }
     }
 }

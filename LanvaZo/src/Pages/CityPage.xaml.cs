@@ -53,11 +53,11 @@ namespace LanvaZo.Pages
         public CityPage()
         {
             InitializeComponent();
-            var CitiesGroup = XmlParser.ParseCity();
+            var cities = XmlParser.ParseCity();
 
             // Cities are sorted and grouped by FirstPy, so each group holds one initial letter and
             // groups appear in letter order.
-            var groups = from city in CitiesGroup orderby city.FirstPy group city by city.FirstPy
+            var groups = from city in cities orderby city.FirstPy group city by city.FirstPy
                         into c select new Group<City>(c.Key, c);
             citiesListGroups.ItemsSource = groups;
 
