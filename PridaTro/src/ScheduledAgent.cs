@@ -102,7 +102,7 @@ namespace PridaTro
                         };
                         TileToFind.Update(currentTileData);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                     }
                 }

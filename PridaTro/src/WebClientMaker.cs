@@ -25,7 +25,7 @@ namespace PridaTro
                         onFailed();
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     onFailed();
                 }

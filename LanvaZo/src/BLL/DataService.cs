@@ -150,9 +150,8 @@ namespace LanvaZo.BLL
 							var rnd = new Random();
 							// Once all 13 numbers are used, the list is empty, Next(0, 0) returns
 							// 0, the index throws, and the catch leaves that section out.
-							var imgNums = imgNumList.Except(convertedNums);
-							var imgNumss = imgNums.ToList();
-							int imgNum = imgNumss[rnd.Next(0, imgNumss.Count)];
+							var imgNums = imgNumList.Except(convertedNums).ToList();
+							int imgNum = imgNums[rnd.Next(0, imgNums.Count)];
 							convertedNums.Add(imgNum);
 							newsItem.LocalImgUrl = new Uri("../Images/More/" + imgNum + ".jpg", UriKind.Relative);
 							moreNewsItems.Add(newsItem);

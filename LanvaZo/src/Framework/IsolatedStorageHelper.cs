@@ -130,9 +130,8 @@ namespace LanvaZo.Framework
                     isof.CreateDirectory(directoryName);
                 }
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                string Msg = ex.Message;
             }
         }
 

@@ -28,7 +28,6 @@ namespace LanvaZo.Framework.Helpers
             request.BeginGetRequestStream(
                 beginGetRequestresult =>
                 {
-                    var asyncState = beginGetRequestresult.AsyncState;
                     request.ContentType = "application/x-www-form-urlencoded";
                     try
                     {
